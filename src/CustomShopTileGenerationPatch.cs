@@ -307,7 +307,7 @@ namespace MegaShop
                 if (vol == null || vol.transform == null)
                     continue;
 
-                if (vol.itemSecretShopType != SemiFunc.itemSecretShopType.NoSecret)
+                if (vol.itemSecretShopType != SemiFunc.itemSecretShopType.none)
                     continue;
 
                 // Do NOT clone phone volumes (itemVolume == 9)
@@ -331,7 +331,7 @@ namespace MegaShop
                     var newVol1R = clone1R.AddComponent<ItemVolume>();
                     // The inner pair is always upgrade size, whatever the source slot holds.
                     newVol1R.itemVolume = SemiFunc.itemVolume.upgrade;
-                    newVol1R.itemSecretShopType = SemiFunc.itemSecretShopType.NoSecret;
+                    newVol1R.itemSecretShopType = SemiFunc.itemSecretShopType.none;
                     __instance.itemVolumes.Add(newVol1R);
                     addedNormal++;
 
@@ -342,7 +342,7 @@ namespace MegaShop
                     clone1L.transform.rotation = rot;
                     var newVol1L = clone1L.AddComponent<ItemVolume>();
                     newVol1L.itemVolume = SemiFunc.itemVolume.upgrade;
-                    newVol1L.itemSecretShopType = SemiFunc.itemSecretShopType.NoSecret;
+                    newVol1L.itemSecretShopType = SemiFunc.itemSecretShopType.none;
                     __instance.itemVolumes.Add(newVol1L);
                     addedNormal++;
 
@@ -354,7 +354,7 @@ namespace MegaShop
                     var newVol2R = clone2R.AddComponent<ItemVolume>();
                     // Alternate slot sizes for variety
                     newVol2R.itemVolume = (secretCounter % 2 == 0) ? SemiFunc.itemVolume.upgrade : SemiFunc.itemVolume.medium;
-                    newVol2R.itemSecretShopType = SemiFunc.itemSecretShopType.NoSecret;
+                    newVol2R.itemSecretShopType = SemiFunc.itemSecretShopType.none;
                     __instance.itemVolumes.Add(newVol2R);
                     addedNormal++;
 
@@ -369,7 +369,7 @@ namespace MegaShop
                     // Outer pair by counter: 0 gives upgrade and power_crystal, 1 gives medium and
                     // healthPack, 2 gives upgrade and small. The combination repeats every 6.
                     newVol2L.itemVolume = sizeSelector == 0 ? SemiFunc.itemVolume.power_crystal : (sizeSelector == 1 ? SemiFunc.itemVolume.healthPack : SemiFunc.itemVolume.small);
-                    newVol2L.itemSecretShopType = SemiFunc.itemSecretShopType.NoSecret;
+                    newVol2L.itemSecretShopType = SemiFunc.itemSecretShopType.none;
                     __instance.itemVolumes.Add(newVol2L);
                     addedNormal++;
 

@@ -9,52 +9,17 @@ using UnityEngine.InputSystem;
 
 namespace MegaShop
 {
-    [BepInPlugin(PluginInfo.PLUGIN_GUID, PluginInfo.PLUGIN_NAME, PluginInfo.PLUGIN_VERSION)]
-    public class Plugin : BaseUnityPlugin
+    public partial class Plugin
     {
-        public static Plugin Instance { get; private set; }
-        public static ManualLogSource Logger { get; private set; }
-        
-        public static ConfigEntry<int> ConfigItemTargetAmount { get; private set; }
-        public static ConfigEntry<int> ConfigUpgradesAmount { get; private set; }
-        public static ConfigEntry<int> ConfigConsumablesAmount { get; private set; }
-        public static ConfigEntry<int> ConfigHealthPacksAmount { get; private set; }
-        public static ConfigEntry<bool> ConfigInfiniteSprint { get; private set; }
         public static ConfigEntry<Key> ConfigStaminaBoostKey { get; private set; }
 
         /// <summary>
         /// These flags are static, so they survive across frames and scenes until code resets them.
         /// </summary>
-        public static bool RemoteStaminaBoostApplied = false;
         public static bool StaminaKeyCurrentlyHeld = false;
         public static int StaminaTimer = 0;
 
-        private Harmony harmony;
-
-        private void Awake()
-        {
-            Instance = this;
-            Logger = base.Logger;
-            
-            // 1. Setup Config
-            ConfigItemTargetAmount = Config.Bind("Shop Amounts", "RegularItemsTarget", 75, "Target number of regular items to stock in the shop (vanilla base is 20).");
-            ConfigUpgradesAmount = Config.Bind("Shop Amounts", "UpgradesTarget", 80, "Target number of character upgrades to stock in the shop (vanilla base is 37).");
-            ConfigConsumablesAmount = Config.Bind("Shop Amounts", "ConsumablesTarget", 35, "Target number of consumables (drones, grenades, crystals) to stock in the shop (vanilla base is 17).");
-            ConfigHealthPacksAmount = Config.Bind("Shop Amounts", "HealthPacksTarget", 20, "Target number of health packs to stock in the shop (vanilla base is 10).");
-            
-            ConfigInfiniteSprint = Config.Bind("General", "InfiniteSprint", true, "If true, infinite stamina sprint is granted in the shop (independent of visited upgrade chests); if false, keeps vanilla run-scaled sprint.");
-            ConfigStaminaBoostKey = Config.Bind("General", "StaminaBoostKey", Key.R, "Key to hold in the shop for Quick Temporary Shop Upgrades menu.");
-
-            // 2. Apply Harmony patches
-            harmony = new Harmony(PluginInfo.PLUGIN_GUID);
-            // PatchAll applies every [HarmonyPatch] class in this assembly, including the attic
-            // transpiler.
-            harmony.PatchAll();
-
-            Logger.LogInfo($"[MegaShop] {PluginInfo.PLUGIN_NAME} v{PluginInfo.PLUGIN_VERSION} fully loaded and patched successfully!");
-        }
-
-        private void Update()
+        private void UpdateStaminaBoost()
         {
             // Key handling and the sprint refresh run only in a multiplayer shop.
             if (SemiFunc.RunIsShop() && SemiFunc.IsMultiplayer())

@@ -9,10 +9,10 @@ namespace MegaShop
 {
     /// <summary>
     /// BepInEx entry point. Awake binds every config entry and applies the Harmony patches, and
-    /// Update polls the two testing hotkeys once per frame.
+    /// Update polls the two testing hotkeys and the stamina boost hold once per frame.
     /// </summary>
     [BepInPlugin(PLUGIN_GUID, PLUGIN_NAME, PLUGIN_VERSION)]
-    public class Plugin : BaseUnityPlugin
+    public partial class Plugin : BaseUnityPlugin
     {
         public const string PLUGIN_GUID = "com.antigravity.megashop";
         public const string PLUGIN_NAME = "MegaShop";
@@ -85,6 +85,8 @@ namespace MegaShop
             ConfigMoneyKey = Config.Bind("Testing", "AddMoneyKey", KeyCode.Keypad2, 
                 "Hotkey to give yourself +$10,000 for shopping tests. Default is Keypad2 (Numpad 2). Set to None to disable.");
 
+            ConfigStaminaBoostKey = Config.Bind("General", "StaminaBoostKey", Key.R, "Key to hold in the shop for Quick Temporary Shop Upgrades menu.");
+
             // Apply Harmony Patches
             var harmony = new Harmony(PLUGIN_GUID);
             // An exception from PatchAll is only logged, so Awake still finishes and the final
@@ -128,6 +130,8 @@ namespace MegaShop
                 SemiFunc.StatSetRunCurrency(newBalance);
                 Logger.LogInfo($"[MegaShop] Money hotkey pressed! Added $10,000. Balance: ${newBalance}");
             }
+
+            UpdateStaminaBoost();
         }
 
         /// <summary>
