@@ -41,7 +41,7 @@ public class Host
         Stats = Add<StatsManager>("Stats Manager");
         foreach (var (name, kind, size, secret) in new[]
         {
-            ("Item Upgrade Player Health", Kind.player_upgrade, Size.upgrade, Secret.none),
+            ("Item Upgrade Player Sprint Speed", Kind.player_upgrade, Size.upgrade, Secret.none),
             ("Item Upgrade Map Player Count", Kind.item_upgrade, Size.upgrade, Secret.none),
             ("Item Power Crystal", Kind.power_crystal, Size.power_crystal, Secret.none),
             ("Item Grenade Explosive", Kind.grenade, Size.small, Secret.none),

@@ -164,6 +164,9 @@ namespace MegaShop
     [HarmonyPatch]
     public static class GuaranteeSecretAtticItemsTranspiler
     {
+        // With GuaranteeSecretShelves off Harmony skips this class, and the game's chance stays.
+        public static bool Prepare() => Plugin.ConfigGuaranteeSecretShelves.Value;
+
         [HarmonyTargetMethod]
         public static System.Reflection.MethodBase TargetMethod()
         {
