@@ -59,8 +59,11 @@ public class Host
         {
             var volume = Add<ItemVolume>("Shelf " + i);
             volume.transform.position = new Vector3(i * 2f, 1f, 0f);
-            volume.itemVolume = i < sizes.Length ? sizes[i] : Size.medium;
-            volume.itemSecretShopType = i < sizes.Length ? Secret.none : Secret.shop_attic;
+            bool attic = i >= sizes.Length;
+            volume.itemVolume = attic ? Size.medium : sizes[i];
+            volume.itemSecretShopType = attic ? Secret.shop_attic : Secret.none;
+            if (attic)
+                volume.transform.rotation = Quaternion.Euler(0f, 90f, 0f);  // on the attic's side wall
         }
 
         Shop = Add<ShopManager>("Shop Manager");

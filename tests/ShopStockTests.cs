@@ -71,7 +71,9 @@ namespace MegaShop.Tests
             var atticShelves = host.Shop.secretItemVolumes[Secret.shop_attic];
             Assert.Equal(3 * 3, atticShelves.Count);
             var atticClone = atticShelves.Single(v => v.name == "Shelf 13_SecL");
-            Assert.Equal(26f - 0.25f, atticClone.transform.position.x);
+            // an attic shelf is turned 90 degrees, so its right axis is -z
+            Assert.Equal(26f, atticClone.transform.position.x, 3);
+            Assert.Equal(0.25f, atticClone.transform.position.z, 3);
             Assert.Equal((Size.medium, Secret.shop_attic), (atticClone.itemVolume, atticClone.itemSecretShopType));
         }
 
