@@ -95,6 +95,21 @@ public class Host
         Keyboard.current.EndFrame();
     }
 
+    public void Frames(int count)
+    {
+        for (int i = 0; i < count; i++)
+            Frame();
+    }
+
+    /// <summary>Holds the key down for that many frames, then releases it for one more.</summary>
+    public void Hold(Key key, int frames)
+    {
+        Keyboard.current[key].Press();
+        Frames(frames);
+        Keyboard.current[key].Release();
+        Frame();
+    }
+
     /// <summary>Presses the key for one frame, then releases it.</summary>
     public void Tap(Key key)
     {

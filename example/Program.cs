@@ -32,16 +32,11 @@ foreach (var kind in host.Pun.Placed.GroupBy(p => p.item.itemType))
     Console.WriteLine($"==>   {kind.Key}: {kind.Count()}");
 
 host.Player.sprinting = true;
-for (int i = 0; i < 30; i++)
-    host.Frame();
+host.Frames(30);
 host.Player.sprinting = false;
 Console.WriteLine($"==> 30 frames of sprinting: energy {host.Player.EnergyCurrent} of {host.Player.EnergyStart}");
 
-Keyboard.current[Key.R].Press();
-for (int i = 0; i < 120; i++)
-    host.Frame();
-Keyboard.current[Key.R].Release();
-host.Frame();
+host.Hold(Key.R, 120);
 PrintRpcs("R held for 120 frames");
 
 host.Run.ChangeLevel(true, false, RunManager.ChangeLevelType.Normal);

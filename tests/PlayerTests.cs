@@ -7,24 +7,10 @@ namespace MegaShop.Tests
 {
     public class PlayerTests
     {
-        private static void Frames(Host host, int count)
-        {
-            for (int i = 0; i < count; i++)
-                host.Frame();
-        }
-
-        private static void HoldR(Host host, int frames)
-        {
-            Keyboard.current[Key.R].Press();
-            Frames(host, frames);
-            Keyboard.current[Key.R].Release();
-            host.Frame();
-        }
-
         private static float EnergyAfterSprinting(Host host)
         {
             host.Player.sprinting = true;
-            Frames(host, 10);
+            host.Frames(10);
             return host.Player.EnergyCurrent;
         }
 
@@ -46,12 +32,12 @@ namespace MegaShop.Tests
         {
             var host = Session.InShop();
 
-            HoldR(host, 120);
-            HoldR(host, 120);
+            host.Hold(Key.R, 120);
+            host.Hold(Key.R, 120);
             var boost = host.View.Sent.ToList();
             host.Run.ChangeLevel(true, false, RunManager.ChangeLevelType.Normal);
             host.Tap(Key.Numpad1);
-            HoldR(host, 120);
+            host.Hold(Key.R, 120);
 
             Assert.Equal(new object[] { "76561190000000002", "Stamina", 500 }, boost[0].parameters);
             Assert.Equal(new[] { "76561190000000002", "76561190000000003" }, boost.Select(rpc => rpc.parameters[0]));
@@ -64,11 +50,11 @@ namespace MegaShop.Tests
         {
             var host = Session.InShop();
 
-            HoldR(host, 119);
-            HoldR(host, 119);
+            host.Hold(Key.R, 119);
+            host.Hold(Key.R, 119);
             Assert.Empty(host.View.Sent);
 
-            HoldR(host, 120);
+            host.Hold(Key.R, 120);
             Assert.Equal(2, host.View.Sent.Count);
         }
 
