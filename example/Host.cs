@@ -25,6 +25,7 @@ public class Host
     {
         Object.DestroyAll();
         Keyboard.current = new Keyboard();
+        Time.deltaTime = 1f / 60f;
         PhotonNetwork.InRoom = PhotonNetwork.IsMasterClient = true;
 
         Run = Add<RunManager>("Run Manager");

@@ -36,8 +36,8 @@ host.Frames(30);
 host.Player.sprinting = false;
 Console.WriteLine($"==> 30 frames of sprinting: energy {host.Player.EnergyCurrent} of {host.Player.EnergyStart}");
 
-host.Hold(Key.R, 120);
-PrintRpcs("R held for 120 frames");
+host.Hold(Key.R, 121);
+PrintRpcs("R held for 121 frames at 60 fps");
 
 host.Run.ChangeLevel(true, false, RunManager.ChangeLevelType.Normal);
 Console.WriteLine($"==> Left the shop for {host.Run.levelCurrent.name}");

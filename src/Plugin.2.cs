@@ -17,7 +17,7 @@ namespace MegaShop
         /// These flags are static, so they survive across frames and scenes until code resets them.
         /// </summary>
         public static bool StaminaKeyCurrentlyHeld = false;
-        public static int StaminaTimer = 0;
+        public static float StaminaTimer = 0f;
 
         private void UpdateStaminaBoost()
         {
@@ -42,10 +42,8 @@ namespace MegaShop
 
                 if (keyHeld)
                 {
-                    StaminaTimer++;
-                    // The timer counts frames, not seconds. 120 frames is 2 s at 60 fps, but under
-                    // 1 s at 144 fps.
-                    if (StaminaTimer >= 120) // 2.0 seconds hold
+                    StaminaTimer += Time.deltaTime;
+                    if (StaminaTimer >= 2f) // 2.0 seconds hold
                     {
                         // StaminaKeyCurrentlyHeld makes one continuous hold fire at most once.
                         if (!StaminaKeyCurrentlyHeld)
@@ -64,7 +62,7 @@ namespace MegaShop
                 }
                 else
                 {
-                    // Releasing the key restarts the 120-frame count and re-arms the hold.
+                    // Releasing the key restarts the two-second count and re-arms the hold.
                     StaminaTimer = 0;
                     StaminaKeyCurrentlyHeld = false;
                 }

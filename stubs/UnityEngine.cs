@@ -1,5 +1,5 @@
 // Stand-in for Unity's engine (UnityEngine): objects, components, transforms, vectors, Mathf,
-// Random and the legacy Input, with only what MegaShop and the host's small flows use. Not Unity.
+// Random, Time and the legacy Input, with only what MegaShop and the host's small flows use. Not Unity.
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -129,6 +129,12 @@ namespace UnityEngine
         public static int Max(int a, int b) => a > b ? a : b;
         public static float Max(float a, float b) => a > b ? a : b;
         public static float Abs(float f) => System.Math.Abs(f);
+    }
+
+    public static class Time
+    {
+        /// <summary>The seconds that the last frame took; the host sets its frame rate.</summary>
+        public static float deltaTime { get; set; } = 1f / 60f;
     }
 
     public static class Random

@@ -32,12 +32,12 @@ namespace MegaShop.Tests
         {
             var host = Session.InShop();
 
-            host.Hold(Key.R, 120);
-            host.Hold(Key.R, 120);
+            host.Hold(Key.R, 121);
+            host.Hold(Key.R, 121);
             var boost = host.View.Sent.ToList();
             host.Run.ChangeLevel(true, false, RunManager.ChangeLevelType.Normal);
             host.Tap(Key.Numpad1);
-            host.Hold(Key.R, 120);
+            host.Hold(Key.R, 121);
 
             Assert.Equal(new object[] { "76561190000000002", "Stamina", 500 }, boost[0].parameters);
             Assert.Equal(new[] { "76561190000000002", "76561190000000003" }, boost.Select(rpc => rpc.parameters[0]));
@@ -46,15 +46,17 @@ namespace MegaShop.Tests
         }
 
         [Fact]
-        public void ReleasingRBefore120FramesRestartsTheCount()
+        public void ReleasingRBeforeTwoSecondsRestartsTheCount()
         {
             var host = Session.InShop();
 
             host.Hold(Key.R, 119);
             host.Hold(Key.R, 119);
+            UnityEngine.Time.deltaTime = 1f / 144f;
+            host.Hold(Key.R, 121);
             Assert.Empty(host.View.Sent);
 
-            host.Hold(Key.R, 120);
+            host.Hold(Key.R, 289);
             Assert.Equal(2, host.View.Sent.Count);
         }
 
