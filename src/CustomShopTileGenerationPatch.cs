@@ -299,7 +299,7 @@ namespace MegaShop
             int addedNormal = 0;
             // Counts normal slots whose four clones all succeeded. It is used only to rotate the
             // outer clones' sizes.
-            int secretCounter = 0;
+            int clonedNormalSlots = 0;
             // Iterates a copy because clones are appended to itemVolumes. Enumerating that list
             // while adding to it would throw.
             foreach (var vol in originalNormalSlots)
@@ -353,7 +353,7 @@ namespace MegaShop
                     clone2R.transform.rotation = rot;
                     var newVol2R = clone2R.AddComponent<ItemVolume>();
                     // Alternate slot sizes for variety
-                    newVol2R.itemVolume = (secretCounter % 2 == 0) ? SemiFunc.itemVolume.upgrade : SemiFunc.itemVolume.medium;
+                    newVol2R.itemVolume = (clonedNormalSlots % 2 == 0) ? SemiFunc.itemVolume.upgrade : SemiFunc.itemVolume.medium;
                     newVol2R.itemSecretShopType = SemiFunc.itemSecretShopType.none;
                     __instance.itemVolumes.Add(newVol2R);
                     addedNormal++;
@@ -365,7 +365,7 @@ namespace MegaShop
                     clone2L.transform.rotation = rot;
                     var newVol2L = clone2L.AddComponent<ItemVolume>();
                     // Rotate slot sizes for variety
-                    int sizeSelector = secretCounter % 3;
+                    int sizeSelector = clonedNormalSlots % 3;
                     // Outer pair by counter: 0 gives upgrade and power_crystal, 1 gives medium and
                     // healthPack, 2 gives upgrade and small. The combination repeats every 6.
                     newVol2L.itemVolume = sizeSelector == 0 ? SemiFunc.itemVolume.power_crystal : (sizeSelector == 1 ? SemiFunc.itemVolume.healthPack : SemiFunc.itemVolume.small);
@@ -373,12 +373,12 @@ namespace MegaShop
                     __instance.itemVolumes.Add(newVol2L);
                     addedNormal++;
 
-                    secretCounter++;
+                    clonedNormalSlots++;
                 }
                 catch (System.Exception ex)
                 {
                     // Clones added before the exception stay in itemVolumes and are already
-                    // counted, but secretCounter does not advance.
+                    // counted, but clonedNormalSlots does not advance.
                     Plugin.Logger.LogWarning($"[MegaShop] Failed to clone shelf slot: {ex.Message}");
                 }
             }

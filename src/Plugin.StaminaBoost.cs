@@ -16,7 +16,7 @@ namespace MegaShop
         /// <summary>
         /// These flags are static, so they survive across frames and scenes until code resets them.
         /// </summary>
-        public static bool StaminaKeyCurrentlyHeld = false;
+        public static bool StaminaHoldFired = false;
         public static float StaminaTimer = 0f;
 
         private void UpdateStaminaBoost()
@@ -24,8 +24,8 @@ namespace MegaShop
             // Key handling and the sprint refresh run only in a multiplayer shop.
             if (SemiFunc.RunIsShop() && SemiFunc.IsMultiplayer())
             {
-                // Periodically ensure player speed is active and HUD cleared
-                UpdateLocalPlayerSpeed();
+                // Keep the local player's sprint energy full
+                UpdateLocalPlayerSprint();
 
                 // Handle hold key timer for stamina boost
                 bool keyHeld = false;
@@ -45,10 +45,10 @@ namespace MegaShop
                     StaminaTimer += Time.deltaTime;
                     if (StaminaTimer >= 2f) // 2.0 seconds hold
                     {
-                        // StaminaKeyCurrentlyHeld makes one continuous hold fire at most once.
-                        if (!StaminaKeyCurrentlyHeld)
+                        // StaminaHoldFired makes one continuous hold fire at most once.
+                        if (!StaminaHoldFired)
                         {
-                            StaminaKeyCurrentlyHeld = true;
+                            StaminaHoldFired = true;
                             // RemoteStaminaBoostApplied stops repeated holds from stacking boosts
                             // before the level changes.
                             if (!RemoteStaminaBoostApplied)
@@ -64,12 +64,12 @@ namespace MegaShop
                 {
                     // Releasing the key restarts the two-second count and re-arms the hold.
                     StaminaTimer = 0;
-                    StaminaKeyCurrentlyHeld = false;
+                    StaminaHoldFired = false;
                 }
             }
         }
 
-        private void UpdateLocalPlayerSpeed()
+        private void UpdateLocalPlayerSprint()
         {
             try
             {

@@ -21,7 +21,7 @@ namespace MegaShop.Tests
         public static Host Start(string config = "")
         {
             new Harmony(Plugin.PLUGIN_GUID).UnpatchAll(Plugin.PLUGIN_GUID);
-            Plugin.RemoteStaminaBoostApplied = Plugin.StaminaKeyCurrentlyHeld = false;
+            Plugin.RemoteStaminaBoostApplied = Plugin.StaminaHoldFired = false;
             Plugin.StaminaTimer = 0;
             Directory.CreateDirectory(Path.GetDirectoryName(ConfigPath));
             File.WriteAllText(ConfigPath, config);
