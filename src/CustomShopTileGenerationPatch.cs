@@ -1,6 +1,7 @@
 using HarmonyLib;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
@@ -251,7 +252,7 @@ namespace MegaShop
         private static PrefabRef FindModule(List<PrefabRef> list, string substring)
         {
             if (list == null) return null;
-            return System.Linq.Enumerable.FirstOrDefault(list, p => p != null && 
+            return list.FirstOrDefault(p => p != null && 
                 ((p.ResourcePath != null && p.ResourcePath.IndexOf(substring, System.StringComparison.OrdinalIgnoreCase) >= 0) ||
                  (p.Prefab != null && p.Prefab.name.IndexOf(substring, System.StringComparison.OrdinalIgnoreCase) >= 0)));
         }

@@ -10,7 +10,7 @@ using UnityEngine;
 
 namespace MegaShop
 {
-    // Patch 1: Post-fix ShopManager.GetAllItemsFromStatsManager to guarantee large, high-capacity shop pools
+    // Post-fix ShopManager.GetAllItemsFromStatsManager to guarantee large, high-capacity shop pools
     [HarmonyPatch(typeof(ShopManager), "GetAllItemsFromStatsManager")]
     [HarmonyPriority(Priority.Last)]
     public static class BoostShopItemsPatch
@@ -160,7 +160,7 @@ namespace MegaShop
         }
     }
 
-    // Patch 2: Transpiler to make Secret Attic spawn 100% of the time
+    // Transpiler to make Secret Attic spawn 100% of the time
     [HarmonyPatch]
     public static class GuaranteeSecretAtticItemsTranspiler
     {
@@ -210,7 +210,7 @@ namespace MegaShop
         }
     }
 
-    // Patch 3: Infinite Sprint in the shop
+    // Infinite Sprint in the shop
     [HarmonyPatch(typeof(PlayerController), "Update")]
     public static class InfiniteShopSprintPatch
     {
@@ -230,7 +230,7 @@ namespace MegaShop
         }
     }
 
-    // Patch 4: Clean up remote player stamina boost when leaving the shop
+    // Clean up remote player stamina boost when leaving the shop
     [HarmonyPatch(typeof(RunManager), "ChangeLevel")]
     public static class LevelChangeStaminaSyncPatch
     {

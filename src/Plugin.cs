@@ -125,8 +125,7 @@ namespace MegaShop
             // Testing Hotkey 2: Add $10,000
             if (IsMoneyHotkeyPressed())
             {
-                int currentBalance = SemiFunc.StatGetRunCurrency();
-                int newBalance = currentBalance + 10000;
+                int newBalance = SemiFunc.StatGetRunCurrency() + 10000;
                 SemiFunc.StatSetRunCurrency(newBalance);
                 Logger.LogInfo($"[MegaShop] Money hotkey pressed! Added $10,000. Balance: ${newBalance}");
             }
